@@ -36,4 +36,14 @@ namespace SkinSearch
         /// </summary>
         public string SlotName { get { return (IsReplacement || IsVanilla) ? Slot.ToString() : ""; } }
     }
+
+    internal class EmoteEntry : ListEntry
+    {
+        public int Hash;            // den hash spelet spelar
+    }
+
+    internal class MapEntry : ListEntry
+    {
+        public Stage Stage;
+    }
 }
