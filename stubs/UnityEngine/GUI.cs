@@ -57,9 +57,8 @@ namespace UnityEngine
 
         public static GUISkin skin = new GUISkin();
         public static bool enabled = true;
-        internal static string Focused;
 
-        public static void FocusControl(string name) { Focused = name; }
+        public static void FocusControl(string name) { }
         public static void SetNextControlName(string name) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { Engine.Draw("(img:" + image.name + ")"); }
         public static void Box(Rect position, string text) { Engine.Draw("(box:" + text + ")"); }
