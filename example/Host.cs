@@ -50,7 +50,9 @@ public static class Host
         switch (command)
         {
             case "key":
-                screen = Engine.Frame((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
+                KeyCode key;
+                if (!Enum.TryParse(rest, true, out key)) return "unknown key: " + rest;
+                screen = Engine.Frame(key);
                 break;
             case "type":
                 screen = Engine.Frame(typed: rest);
