@@ -52,14 +52,14 @@ namespace SkinSearch
         /// <summary>This reads and resets BoE's static list, which the game uses.</summary>
         private static Dictionary<int, string> GameEmotes(System.Type type)
         {
-            var lists = type.GetField("myCustomAnims", StaticFlags);
-            var muted  = type.GetField("customMenu", StaticFlags);
+            var customAnims = type.GetField("myCustomAnims", StaticFlags);
+            var customMenu = type.GetField("customMenu", StaticFlags);
             var initEmotes = type.GetMethod("initEmotes", StaticFlags);
 
-            var current = (lists != null ? lists.GetValue(null) : null) as Dictionary<int, string>;
+            var current = (customAnims != null ? customAnims.GetValue(null) : null) as Dictionary<int, string>;
             // The swap below only runs when customMenu is a bool set to true; otherwise the list
             // is returned as it stands, which may be null.
-            if (muted == null || initEmotes == null || !(muted.GetValue(null) is bool) || !(bool)muted.GetValue(null)) return current;
+            if (customMenu == null || initEmotes == null || !(customMenu.GetValue(null) is bool) || !(bool)customMenu.GetValue(null)) return current;
 
             // Only when the player's up.
             var player = type.GetProperty("player", StaticFlags)?.GetValue(null, null);
@@ -70,11 +70,11 @@ namespace SkinSearch
             var key = animationKey != null ? animationKey.GetValue(null) : null;
             try
             {
-                muted.SetValue(null, false);
+                customMenu.SetValue(null, false);
                 initEmotes.Invoke(null, null);
                 // The return value is taken before the finally block sets customMenu back to true
                 // and runs initEmotes again.
-                return lists.GetValue(null) as Dictionary<int, string>;
+                return customAnims.GetValue(null) as Dictionary<int, string>;
             }
             catch (System.Exception ex)
             {
@@ -86,7 +86,7 @@ namespace SkinSearch
                 // Put it all back the way BoE had it.
                 try
                 {
-                    muted.SetValue(null, true);
+                    customMenu.SetValue(null, true);
                     initEmotes.Invoke(null, null);
                     if (animationKey != null) animationKey.SetValue(null, key);
                 }
@@ -127,10 +127,10 @@ namespace SkinSearch
 
         private static void EnsureInitialized(System.Type type)
         {
-            var lists = type.GetField("myCustomAnims", StaticFlags)?.GetValue(null) as Dictionary<int, string>;
+            var customAnims = type.GetField("myCustomAnims", StaticFlags)?.GetValue(null) as Dictionary<int, string>;
             var animationClip = type.GetField("myAnim", StaticFlags)?.GetValue(null) as Object;
             // Only acts when myCustomAnims exists but is empty and the myAnim clip is loaded.
-            if (lists == null || lists.Count > 0 || animationClip == null) return;
+            if (customAnims == null || customAnims.Count > 0 || animationClip == null) return;
 
             var bunchPath = type.GetField("BunchOfEmotesPath", StaticFlags)?.GetValue(null) as string;
             // A null BunchOfEmotesPath concatenates as empty, giving "/bunchofemotes".
