@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using BepInEx.Bootstrap;
 using Reptile;
@@ -117,8 +118,7 @@ namespace SkinSearch
                 if (field.FieldType != typeof(Dictionary<int, string>)) continue;
                 // Known lists were already read above with their fixed category names, so they
                 // aren't walked a second time.
-                bool known = System.Linq.Enumerable.Any(KnownLists, k => k[0] == field.Name);
-                if (known) continue;
+                if (KnownLists.Any(k => k[0] == field.Name)) continue;
                 AddFrom(field.GetValue(null) as Dictionary<int, string>, field.Name, result, seenHash);
             }
 
