@@ -136,7 +136,7 @@ namespace SkinSearch
                 // And failing that, whichever of the fields or properties on it is the player itself.
                 for (var t = type; t != null; t = t.BaseType)
                 {
-                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    foreach (var f in t.GetFields(Any | BindingFlags.DeclaredOnly))
                     {
                         // Matched by full name, so this file needs no compile-time reference to
                         // Rewired.
@@ -144,7 +144,7 @@ namespace SkinSearch
                         var value = f.GetValue(f.IsStatic ? null : handler);
                         if (value != null) return value;
                     }
-                    foreach (var p in t.GetProperties(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    foreach (var p in t.GetProperties(Any | BindingFlags.DeclaredOnly))
                     {
                         if (p.PropertyType.FullName != "Rewired.Player" || p.GetIndexParameters().Length != 0) continue;
                         var value = p.GetValue(handler, null);
@@ -214,7 +214,7 @@ namespace SkinSearch
         private static PropertyInfo FindProperty(Type t, string name)
         {
             for (; t != null; t = t.BaseType)
-                foreach (var p in t.GetProperties(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                foreach (var p in t.GetProperties(Any | BindingFlags.DeclaredOnly))
                     if (p.Name == name && p.GetIndexParameters().Length == 0) return p;
             return null;
         }
@@ -223,7 +223,7 @@ namespace SkinSearch
         {
             for (; t != null; t = t.BaseType)
             {
-                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                var f = t.GetField(name, Any | BindingFlags.DeclaredOnly);
                 if (f != null) return f;
             }
             return null;
