@@ -76,16 +76,16 @@ namespace SkinSearch
         /// <summary>Togglebar fran andra plugins.</summary>
         public static void ToggleTab(string title)
         {
-            var ss = _instance;
-            if (ss == null) return;
-            int i = ss._tabs.FindIndex(t => t.Title == title);
+            var plugin = _instance;
+            if (plugin == null) return;
+            int i = plugin._tabs.FindIndex(t => t.Title == title);
             if (i < 0) return;
 
             // Same tab while open closes, closed opens on that tab, otherwise only the tab
             // changes; an unknown title or no instance does nothing.
-            if (ss._open && ss._activeTab == i) ss.Close();
-            else if (!ss._open) { ss._activeTab = i; ss.Open(); }
-            else ss.SwitchTab(i); // samma GUI i fonstret, bara fliken byts
+            if (plugin._open && plugin._activeTab == i) plugin.Close();
+            else if (!plugin._open) { plugin._activeTab = i; plugin.Open(); }
+            else plugin.SwitchTab(i); // samma GUI i fonstret, bara fliken byts
         }
 
         void Update()
